@@ -61,7 +61,7 @@ namespace TrackMe
 		#region icons
 		public void LoadIcons()
 		{
-			string strAppPath = Generic.GetAppPath() + @"\icons\";
+			string strAppPath = Generic.GetAppPath() + "/icons/";
 			
 			// All four images share one try block, so the first missing or unreadable file stops
 			// the remaining buttons from getting icons; the error is reported and the form still

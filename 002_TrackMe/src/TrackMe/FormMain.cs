@@ -152,7 +152,7 @@ namespace TrackMe
 
         public void LoadIcons()
         {
-            string cAppPath = Utils.Generic.GetAppPath() + "\\icons\\";
+            string cAppPath = Utils.Generic.GetAppPath() + "/icons/";
             try
             {
                 buttonConfig.Image = new Bitmap(cAppPath + "configure.png");
@@ -875,7 +875,7 @@ namespace TrackMe
 
                     //Data is in degrees minutes mode (DDDMM.SSSS). We want to convert it to DDD.dddd mode and calculate distance in Kilometers
                     double nLatitude = double.Parse(parts[2], Program.m_ci);
-                    int nDeg = Generic.GetIntegerPart(nLatitude / 100, Program.m_ci);
+                    int nDeg = GPS.Utils.Math.GetIntegerPart(nLatitude / 100, Program.m_ci);
                     double nMin = nLatitude - 100 * nDeg;
                     nLatitude = nDeg + nMin / 60;
                     if (parts[3] == "S")
@@ -884,7 +884,7 @@ namespace TrackMe
 
                     //Data is in degrees minutes mode (DDDMM.SSSS). We want to convert it to DDD.dddd mode and calculate distance in Kilometers
                     double nLongitude = double.Parse(parts[4], Program.m_ci);
-                    nDeg = Generic.GetIntegerPart(nLongitude / 100, Program.m_ci);
+                    nDeg = GPS.Utils.Math.GetIntegerPart(nLongitude / 100, Program.m_ci);
                     nMin = nLongitude - 100 * nDeg;
                     nLongitude = nDeg + nMin / 60;
                     if (parts[5] == "W")
@@ -1511,7 +1511,7 @@ namespace TrackMe
 
                 //Data is in degrees minutes mode (DDDMM.SSSS). We want to convert it to DDD.dddd mode and calculate distance in Kilometers
                 double nLat = double.Parse(parts[2], Program.m_ci);
-                int nDeg = Generic.GetIntegerPart(nLat / 100, Program.m_ci);
+                int nDeg = GPS.Utils.Math.GetIntegerPart(nLat / 100, Program.m_ci);
                 double nMin = nLat - 100 * nDeg;
                 nLat = nDeg + nMin / 60;
                 if (parts[3] == "S")
@@ -1520,7 +1520,7 @@ namespace TrackMe
 
                 //Data is in degrees minutes mode (DDDMM.SSSS). We want to convert it to DDD.dddd mode and calculate distance in Kilometers
                 double nLong = double.Parse(parts[4], Program.m_ci);
-                nDeg = Generic.GetIntegerPart(nLong / 100, Program.m_ci);
+                nDeg = GPS.Utils.Math.GetIntegerPart(nLong / 100, Program.m_ci);
                 nMin = nLong - 100 * nDeg;
                 nLong = nDeg + nMin / 60;
                 if (parts[5] == "W")
@@ -2944,6 +2944,7 @@ namespace TrackMe
 
         private void pictureBoxShowCurrentPosition_Click(object sender, System.EventArgs e)
         {
+            ShowCurrentPosition();
         }
 
         #endregion

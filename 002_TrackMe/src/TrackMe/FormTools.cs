@@ -226,7 +226,7 @@ namespace TrackMe
 		public void LoadIcons()
 		{
 			// Button Icon
-			String basePath = Utils.Generic.GetAppPath() + "\\icons\\";
+			String basePath = Utils.Generic.GetAppPath() + "/icons/";
 
 			try
 			{
