@@ -15,16 +15,17 @@ if [ -z "${DISPLAY:-}" ]; then
     Xvfb :97 -screen 0 1024x768x24 >/dev/null 2>&1 & PIDS="$PIDS $!"
     export DISPLAY=:97
 fi
-python3 stubs/server.py 8399 "$WORK/server" >"$WORK/server.log" 2>&1 & PIDS="$PIDS $!"
+PORT=${TRACKME_TEST_PORT:-8399}
+python3 stubs/server.py $PORT "$WORK/server" >"$WORK/server.log" 2>&1 & PIDS="$PIDS $!"
 sleep 1
 
-export http_proxy=http://127.0.0.1:8399 no_proxy=127.0.0.1,localhost MONO_IOMAP=all
+export http_proxy=http://127.0.0.1:$PORT no_proxy=127.0.0.1,localhost MONO_IOMAP=all
 export LD_LIBRARY_PATH="$ROOT/stubs/native/out" PATH="$ROOT/stubs:$PATH"
 export SMS_OUTBOX="$WORK/sms_outbox.txt" COREDLL_LOG="$WORK/coredll.log" BROWSER_LOG="$WORK/iexplore.log"
 export TRACKME_SERVER_DATA="$WORK/server"
 
 RUNNER="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-mono "$RUNNER" tests/bin/Debug/net48/Tests.dll -noshadow 2>&1 | tee "$WORK/out.txt"
+mono "$RUNNER" tests/bin/Debug/net48/Tests.dll -noshadow "$@" 2>&1 | tee "$WORK/out.txt"
 RC=${PIPESTATUS[0]}
 kill $PIDS 2>/dev/null
 
