@@ -16,17 +16,11 @@ Result codes (plain text "Result:N", export answers "<Result>N</Result>"):
   6 this user has no positions / 7 no other user has any; addtrip, renametrip and deletetrip
   6 no trip name; renametrip 7 no new name, 8 trip not found or new name taken; deletetrip
   7 trip not found; upload.<ext> 6 no file part. Every action creates an unknown user on first
-  use (the client tells its users it will), so code 1 only ever means a wrong password.
+  use (the client tells its users it will), so code 1 only ever means a wrong password. The db
+  (client version) parameter is not checked. Answers carry no trailing newline: the client compares
+  some of them whole. upload.<ext> with action=kml stores the file as routes/<user>.kml.
 """
-import hashlib
-import html
-import math
-import mimetypes
-import os
-import re
-import sqlite3
-import sys
-import threading
+import hashlib, html, math, mimetypes, os, re, sqlite3, sys, threading
 from datetime import datetime
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import unquote
@@ -48,9 +42,8 @@ ICONS = [("Car", "http://maps.google.com/mapfiles/kml/shapes/cabs.png"),
          ("Food", "http://maps.google.com/mapfiles/kml/shapes/dining.png"),
          ("Photo", "http://maps.google.com/mapfiles/kml/shapes/camera.png")]
 SHORT_HOSTS = ("tinyurl.com", "www.tinyurl.com")
-SHORT_OFFSET = 36 ** 3          # so the first short id is "1000"
+SHORT_OFFSET = 36 ** 3          # short ids look like "1001", "1002", ...
 EARTH_MILES = 3958.8
-MAX_BODY = 32 * 1024 * 1024
 
 DATA = DB = None                # set in main(): data folder and the shared sqlite connection
 LOCK = threading.Lock()         # all database work and file writes happen under this lock
@@ -81,9 +74,8 @@ def norm_date(text):
 
 def num(text):
     try:
-        value = float((text or "").strip())
-        return value if math.isfinite(value) else None
-    except ValueError:
+        return float(text) if math.isfinite(float(text)) else None
+    except (TypeError, ValueError):
         return None
 
 
@@ -101,21 +93,14 @@ def miles(lat1, lon1, lat2, lon2):
 
 
 def to_base36(n):
-    digits = ""
-    while True:
-        n, r = divmod(n, 36)
-        digits = "0123456789abcdefghijklmnopqrstuvwxyz"[r] + digits
-        if n == 0:
-            return digits
+    return (to_base36(n // 36) if n >= 36 else "") + "0123456789abcdefghijklmnopqrstuvwxyz"[n % 36]
 
 
 def parse_multipart(content_type, body):
     """Returns ({field: value}, [(filename, bytes)]) for a multipart/form-data body."""
     fields, files = {}, []
     m = re.search(r'boundary="?([^";]+)"?', content_type or "")
-    if not m:
-        return fields, files
-    for part in body.split(b"--" + m.group(1).encode("latin-1"))[1:]:
+    for part in body.split(b"--" + m.group(1).encode("latin-1"))[1:] if m else []:
         if part.startswith(b"--"):
             break
         head, sep, data = part.partition(b"\r\n\r\n")
@@ -191,10 +176,9 @@ def act_upload(uid, q):
 def act_sendemail(uid, q):
     if not q.get("to"):
         return "Error: no recipient"
-    user = DB.execute("SELECT name FROM users WHERE id=?", (uid,)).fetchone()[0]
     with open(os.path.join(DATA, "mail.txt"), "a", encoding="utf-8", newline="") as f:
         f.write("Date: %s\r\nFrom: %s\r\nTo: %s\r\n\r\n%s\r\n%s\r\n" % (
-            datetime.now().strftime("%Y-%m-%d %H:%M:%S"), user, q["to"], q.get("body", ""), "-" * 40))
+            datetime.now().strftime("%Y-%m-%d %H:%M:%S"), q["username"], q["to"], q.get("body", ""), "-" * 40))
     return "Result:0"
 
 
@@ -313,10 +297,7 @@ class Handler(BaseHTTPRequestHandler):
         if self.headers.get("Expect", "").lower() == "100-continue":
             self.wfile.write(b"HTTP/1.1 100 Continue\r\n\r\n")
             self.wfile.flush()
-        length = int(self.headers.get("Content-Length") or 0)
-        if length > MAX_BODY:
-            return self.reply("Request too large", code=413)
-        self.route(self.rfile.read(length))
+        self.route(self.rfile.read(int(self.headers.get("Content-Length") or 0)))
 
     def reply(self, body, ctype="text/plain; charset=utf-8", code=200, headers=()):
         data = body.encode("utf-8") if isinstance(body, str) else body
@@ -379,17 +360,14 @@ class Handler(BaseHTTPRequestHandler):
             where, args = position_filter(uid, q)
             if where is None:
                 return self.reply("Error: bad date")
-            DB.row_factory = sqlite3.Row
-            try:
-                rows = DB.execute("SELECT p.*, t.name AS trip, i.id AS icon_id, i.url AS icon_url FROM positions p"
+            cursor = DB.cursor()
+            cursor.row_factory = sqlite3.Row
+            rows = cursor.execute("SELECT p.*, t.name AS trip, i.id AS icon_id, i.url AS icon_url FROM positions p"
                                   " LEFT JOIN trips t ON t.id=p.trip_id LEFT JOIN icons i ON i.name=p.icon"
                                   " WHERE %s ORDER BY p.date_occurred, p.id" % where, args).fetchall()
-            finally:
-                DB.row_factory = None
-            text = (make_kml if kind == "kml" else make_gpx)(q["username"], rows)
-            with open(os.path.join(DATA, "routes", safe_name(q["username"] + "." + kind)), "w",
-                      encoding="utf-8") as f:
-                f.write(text)
+            path = os.path.join(DATA, "routes", safe_name(q["username"] + "." + kind))
+            with open(path, "w", encoding="utf-8") as f:
+                f.write((make_kml if kind == "kml" else make_gpx)(q["username"], rows))
         self.reply("<Result>0</Result>", "text/xml")
 
     def upload(self, query, body):
@@ -438,10 +416,8 @@ class Handler(BaseHTTPRequestHandler):
             with LOCK, DB:
                 key = DB.execute("INSERT INTO short_urls (url) VALUES (?)", (url,)).lastrowid
             return self.reply("http://tinyurl.com/" + to_base36(key + SHORT_OFFSET))
-        try:
-            key = int(path.strip("/"), 36) - SHORT_OFFSET
-        except ValueError:
-            key = None
+        key = path.strip("/").lower()
+        key = int(key, 36) - SHORT_OFFSET if re.fullmatch("[0-9a-z]{1,12}", key) else None
         with LOCK:
             row = DB.execute("SELECT url FROM short_urls WHERE id=?", (key,)).fetchone()
         if row is None:
