@@ -1,0 +1,130 @@
+using System;
+using System.Data;
+using System.IO;
+using TrackMe;
+using Xunit;
+
+namespace Tests
+{
+    // The jobs that reach the phone's SMS radio, power API and browser (their stand-ins write to the files
+    // named by SMS_OUTBOX, COREDLL_LOG and BROWSER_LOG).
+    [Collection("TrackMe")]
+    public class DeviceTests
+    {
+        private static string ReadLog(string cVariable)
+        {
+            string cFile = Environment.GetEnvironmentVariable(cVariable);
+            return File.Exists(cFile) ? File.ReadAllText(cFile) : "";
+        }
+
+        private static void AddAlert(FormMain main, bool bOutside)
+        {
+            main.m_DB.ClearParameters();
+            main.m_DB.AddParameter("FireOutside", SqlDbType.Bit, bOutside);
+            Assert.False(main.m_DB.RunQuery("Insert into GeoFence (Name,Enabled,Latitude,Longitude,FireOutside,Distance,Comments,Notified,SendSMS,SMS,SendEmail) "
+                + "VALUES ('home',1,48.1,11.5,@FireOutside,2,'Check the kids',0,1,'+4917612345678',0)"), main.m_DB.LastError);
+        }
+
+        private static int Alerts()
+        {
+            return ReadLog("SMS_OUTBOX").Split(new string[] { "To: +4917612345678" }, StringSplitOptions.None).Length - 1;
+        }
+
+        [Fact]
+        public void GeofenceSmsInsideOnceUntilReset()
+        {
+            FormMain main = App.Start("Remote=False");
+            try
+            {
+                AddAlert(main, false);
+                int nBefore = Alerts();
+                App.Click(main, "buttonStart_Click");
+                App.Feed(App.Gga(48.101, 11.501, 8));
+                App.Click(main, "timerGetData_Tick");
+
+                Assert.Equal(nBefore + 1, Alerts());
+                string cOutbox = ReadLog("SMS_OUTBOX");
+                Assert.Contains("Current position located INSIDE area.", cOutbox);
+                Assert.Contains("PC map: http://tinyurl.com/", cOutbox);
+                Assert.Contains("Mobile map: http://tinyurl.com/", cOutbox);
+                Assert.Contains("Check the kids", cOutbox);
+                Assert.Contains("SMS sent correctly.", App.Log(main));
+                Assert.Equal(1, Convert.ToInt32(App.Scalar(main, "select Notified from GeoFence")));
+
+                App.Click(main, "timerGetData_Tick");
+                Assert.Equal(nBefore + 1, Alerts());
+
+                App.Click(main, "menuItemGFResetNotifications_Click");
+                App.Click(main, "timerGetData_Tick");
+                Assert.Equal(nBefore + 2, Alerts());
+            }
+            finally
+            {
+                App.Close(main);
+            }
+        }
+
+        [Fact]
+        public void GeofenceSmsOutsideOnlyWhenLeft()
+        {
+            FormMain main = App.Start("Remote=False");
+            try
+            {
+                AddAlert(main, true);
+                int nBefore = Alerts();
+                App.Click(main, "buttonStart_Click");
+                App.Feed(App.Gga(48.101, 11.501, 8));
+                App.Click(main, "timerGetData_Tick");
+                Assert.Equal(nBefore, Alerts());
+
+                App.Feed(App.Gga(48.2, 11.7, 8));
+                App.Click(main, "timerGetData_Tick");
+                Assert.Equal(nBefore + 1, Alerts());
+                Assert.Contains("Current position located OUTSIDE area.", ReadLog("SMS_OUTBOX"));
+            }
+            finally
+            {
+                App.Close(main);
+            }
+        }
+
+        [Fact]
+        public void ShowPositionOnMapFromMenuAndButton()
+        {
+            FormMain main = App.Start("Remote=True", "Username=u", "Password=p");
+            try
+            {
+                App.Click(main, "buttonStart_Click");
+                App.Click(main, "pictureBoxShowCurrentPosition_Click");
+                Assert.Contains("No valid positions available from GPS", App.Log(main));
+
+                App.Feed(App.Gga(48.5, 11.25, 8));
+                App.Click(main, "pictureBoxShowCurrentPosition_Click");
+                App.Pump(1000);
+                Assert.Contains("http://tracking-server.example:80/trackme/gm.php?lat=48.5&long=11.25", ReadLog("BROWSER_LOG"));
+            }
+            finally
+            {
+                App.Close(main);
+            }
+        }
+
+        [Fact]
+        public void PowerKeptAwakeWhileTrackingAndScreenOff()
+        {
+            FormMain main = App.Start("Remote=False");
+            try
+            {
+                int nLength = ReadLog("COREDLL_LOG").Length;
+                App.Click(main, "buttonStart_Click");
+                App.Click(main, "buttonStop_Click");
+                App.Click(main, "menuItemTurnOffScreen_Click");
+                Assert.Equal("PowerPolicyNotify 3 1\nPowerPolicyNotify 3 0\nSetSystemPowerState (null) 0x00100000 0x1000\n", ReadLog("COREDLL_LOG").Substring(nLength));
+            }
+            finally
+            {
+                App.Close(main);
+            }
+        }
+    }
+}
