@@ -88,10 +88,17 @@ namespace TrackMe
 		/// recoloured while it is out of the TabControl.
 		/// </summary>
 		private TabPage[] m_aTabs;
+		/// <summary>
+		/// The thread that made the form: Config's finalizer calls Dispose on another one, where
+		/// Windows Forms can't tear the controls down.
+		/// </summary>
+		private System.Threading.Thread m_oThread;
 
 		public FormConfig()
 		{
 			InitializeComponent();
+
+			m_oThread = System.Threading.Thread.CurrentThread;
 
 			m_aTabs = new TabPage[] { tabPageGeneral, tabPageRemote, tabPageGPS, tabPageAdvanced };
 
@@ -111,6 +118,10 @@ namespace TrackMe
 
 		protected override void Dispose(bool disposing)
 		{
+			if (System.Threading.Thread.CurrentThread != m_oThread)
+			{
+				return;
+			}
 			if (disposing && components != null)
 			{
 				components.Dispose();
@@ -553,33 +564,8 @@ namespace TrackMe
 			tabControl.TabPages.Insert(nIndex, oPage);
 		}
 
-		/// <summary>
-		/// Returns true, after telling the user, when a numeric field that Config parses with
-		/// int.Parse is not a whole number; false when all of them are.
-		/// </summary>
-		private bool CheckNumbers()
-		{
-			TextBox[] aBoxes = { textBoxConnectionTimeout, textBoxRetryErrors, textBoxRetryMinutes, textBoxMinimumSatellites,
-				textBoxUploadMinutes, textBoxUploadSeconds, textBoxConsecutive, textBoxServerPort };
-			int nValue;
-
-			foreach (TextBox oBox in aBoxes)
-			{
-				if (!int.TryParse(oBox.Text, out nValue))
-				{
-					Utils.Generic.ShowErrorMessage("Please enter a whole number (\"" + oBox.Text + "\" is not valid).");
-					return true;
-				}
-			}
-			return false;
-		}
-
 		private void menuItemOK_Click(object sender, System.EventArgs e)
 		{
-			if (CheckNumbers())
-			{
-				return;
-			}
 			DialogResult = DialogResult.OK;
 		}
 
