@@ -126,5 +126,35 @@ namespace Tests
                 App.Close(main);
             }
         }
+
+        [Fact]
+        public void HelpAndAboutLinksOpenBrowser()
+        {
+            FormMain main = App.Start("Remote=False");
+            try
+            {
+                int nLength = ReadLog("BROWSER_LOG").Length;
+                App.Click(main, "menuItemHelp_Click");
+                App.Click(main, "menuItemAbout_Click");
+                FormAbout about = null;
+                foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms)
+                    if (form is FormAbout)
+                        about = (FormAbout)form;
+                Assert.StartsWith("TrackMe (V1.0." + typeof(FormMain).Assembly.GetName().Version.Build, App.Text(about, "labelText"));
+                App.Click(about, "linkLabel1_Click");
+                App.Click(about, "linkLabel1_Click_1");
+                App.Click(about, "linkLabel2_Click");
+                App.Click(about, "menuItemDone_Click");
+                App.Pump(1500);
+                string[] aURLs = ReadLog("BROWSER_LOG").Substring(nLength).Trim().Split('\n');
+                Assert.Equal(4, aURLs.Length);
+                Assert.Contains("http://www.melremex.example/trackme_eng.html", aURLs);
+                Assert.Contains("http://author.example/bin/trackme/TrackMe.CAB", aURLs);
+            }
+            finally
+            {
+                App.Close(main);
+            }
+        }
     }
 }

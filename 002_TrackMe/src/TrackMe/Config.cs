@@ -440,6 +440,7 @@ namespace TrackMe
                 {
                     m_nRetryMinutes = int.Parse(cValue);
                 }
+                Utils.Comm.SetRetryConfig(m_nRetryErrors, m_nRetryMinutes * 60 * 1000);
                 cValue = LoadValue(aValues, "TripName");
                 if (cValue != null)
                 {
