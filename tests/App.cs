@@ -9,6 +9,9 @@ using System.Windows.Forms;
 using TrackMe;
 using Xunit;
 
+// Windows Forms under Mono runs one message loop at a time: the tests run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     // Builds the main window as Program.Main does, in the program's folder (the tests' output folder), with a

@@ -31,6 +31,8 @@ namespace Tests
         public void Dispose()
         {
             m_Gps.Stop();
+            // Gps keeps its port in a static: a later finalizer would close the next test's port.
+            GC.SuppressFinalize(m_Gps);
             File.Delete(m_cFile);
         }
 
