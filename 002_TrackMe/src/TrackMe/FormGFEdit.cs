@@ -194,8 +194,8 @@ namespace TrackMe {
             if (m_FormParent.GetCurrentPosition(ref dLatitude, ref dLongitude) == true) {
                 Utils.Generic.ShowErrorMessage("No valid positions available from GPS");
             } else {
-                textBoxLat.Text = dLatitude.ToString(Program.m_ci);
-                textBoxLong.Text = dLongitude.ToString(Program.m_ci);
+                textBoxLat.Text = dLatitude.ToString();
+                textBoxLong.Text = dLongitude.ToString();
             }
         }
 
