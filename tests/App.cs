@@ -25,15 +25,7 @@ namespace Tests
         {
             foreach (string cFile in new string[] { "local.sdf", "config.dat", "route.kml", "route.gpx", "gpspositions.txt", "error.txt", "gps9.txt" })
                 File.Delete(Path.Combine(Dir, cFile));
-            ProcessStartInfo psi = new ProcessStartInfo("sqlite3", "\"" + Path.Combine(Dir, "local.sdf") + "\"");
-            psi.UseShellExecute = false;
-            psi.RedirectStandardInput = true;
-            using (Process p = Process.Start(psi))
-            {
-                p.StandardInput.Write(File.ReadAllText(Path.Combine(Dir, "schema.sql")));
-                p.StandardInput.Close();
-                p.WaitForExit();
-            }
+            MakeDatabase(Path.Combine(Dir, "local.sdf"));
             List<string> aLines = new List<string>(aConfig);
             aLines.Add("COMPort=9");
             File.WriteAllLines(Path.Combine(Dir, "config.dat"), aLines.ToArray());
@@ -48,6 +40,20 @@ namespace Tests
             main.Show();
             Pump(100);
             return main;
+        }
+
+        // A database file made from schema.sql, as the build makes local.sdf.
+        public static void MakeDatabase(string cFile)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("sqlite3", "\"" + cFile + "\"");
+            psi.UseShellExecute = false;
+            psi.RedirectStandardInput = true;
+            using (Process p = Process.Start(psi))
+            {
+                p.StandardInput.Write(File.ReadAllText(Path.Combine(Dir, "schema.sql")));
+                p.StandardInput.Close();
+                p.WaitForExit();
+            }
         }
 
         public static void Close(FormMain main)

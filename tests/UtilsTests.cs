@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Data.SqlServerCe;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Net;
@@ -23,15 +22,7 @@ namespace Tests
         public DBTests()
         {
             m_cFile = Path.Combine(Path.GetTempPath(), "dbtest" + Guid.NewGuid().ToString("N") + ".sdf");
-            ProcessStartInfo psi = new ProcessStartInfo("sqlite3", m_cFile);
-            psi.UseShellExecute = false;
-            psi.RedirectStandardInput = true;
-            using (Process p = Process.Start(psi))
-            {
-                p.StandardInput.Write(File.ReadAllText(Path.Combine(App.Dir, "schema.sql")));
-                p.StandardInput.Close();
-                p.WaitForExit();
-            }
+            App.MakeDatabase(m_cFile);
             m_DB = new DB();
             // A Data Source with backslashes, as FormMain builds it, opens the same file.
             string cPath = m_cFile.Substring(0, m_cFile.LastIndexOf('/')) + "\\" + Path.GetFileName(m_cFile);

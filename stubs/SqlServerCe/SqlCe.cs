@@ -13,7 +13,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
-    public class SqlCeConnection : IDisposable
+    public class SqlCeConnection
     {
         private SqliteConnection m_oConn;
         private string m_cConnectionString = "";
@@ -40,11 +40,6 @@ namespace System.Data.SqlServerCe
         {
             if (m_oConn != null)
                 m_oConn.Close();
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
 
         public SqlCeCommand CreateCommand()
@@ -79,7 +74,7 @@ namespace System.Data.SqlServerCe
 
     public class SqlCeCommand : IDisposable
     {
-        public const string DateFormat = "yyyy-MM-dd HH:mm:ss";
+        private const string DateFormat = "yyyy-MM-dd HH:mm:ss";
         private SqliteCommand m_oCmd;
         private SqlCeParameterCollection m_Parameters = new SqlCeParameterCollection();
 
@@ -155,7 +150,7 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public class SqlCeDataReader : IDisposable
+    public class SqlCeDataReader
     {
         private SqliteDataReader m_oReader;
 
@@ -166,7 +161,6 @@ namespace System.Data.SqlServerCe
 
         public bool Read() { return m_oReader.Read(); }
         public void Close() { m_oReader.Close(); }
-        public void Dispose() { Close(); }
         public int GetOrdinal(string cName) { return m_oReader.GetOrdinal(cName); }
         public bool IsDBNull(int i) { return m_oReader.IsDBNull(i); }
         public object GetValue(int i) { return m_oReader.GetValue(i); }

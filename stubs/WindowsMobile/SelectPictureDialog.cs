@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 namespace Microsoft.WindowsMobile.Forms
 {
-    public class SelectPictureDialog : IDisposable
+    public class SelectPictureDialog
     {
         private OpenFileDialog m_Dialog;
 
@@ -25,11 +25,6 @@ namespace Microsoft.WindowsMobile.Forms
         public DialogResult ShowDialog()
         {
             return m_Dialog.ShowDialog();
-        }
-
-        public void Dispose()
-        {
-            m_Dialog.Dispose();
         }
     }
 }
