@@ -26,7 +26,7 @@ export TRACKME_SERVER_DATA="$WORK/server"
 
 RUNNER="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 # No test AppDomain: unloading one under Mono can hang after the last test. The timeout keeps a hang from stalling CI.
-timeout -k 10 1800 mono "$RUNNER" tests/bin/Debug/net48/Tests.dll -noshadow -appdomains denied "$@" 2>&1 | tee "$WORK/out.txt"
+timeout -k 10 900 mono "$RUNNER" tests/bin/Debug/net48/Tests.dll -noshadow -appdomains denied "$@" 2>&1 | tee "$WORK/out.txt"
 RC=${PIPESTATUS[0]}
 kill $PIDS 2>/dev/null
 
