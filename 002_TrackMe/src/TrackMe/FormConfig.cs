@@ -609,21 +609,7 @@ namespace TrackMe
 		{
 			bool bRemote = radioButtonRemote.Checked;
 			string cPrevious = comboBoxTripName.Text;
-			string cTrips = Program.g_Main.GetTripList(bRemote);
-
-			// The remote answer is "Result:a|b" and the local one "a|b"; an empty answer means
-			// no trips or an error the parent already reported.
-			cTrips = cTrips.Replace("Result:", "");
-
-			comboBoxTripName.Items.Clear();
-			comboBoxTripName.Items.Add("<None>");
-			foreach (string cTrip in cTrips.Split('|'))
-			{
-				if (cTrip != "")
-				{
-					comboBoxTripName.Items.Add(cTrip);
-				}
-			}
+			FormTrips.FillTripList(comboBoxTripName.Items, Program.g_Main.GetTripList(bRemote), "<None>");
 
 			int nIndex = comboBoxTripName.Items.IndexOf(cPrevious);
 			if (nIndex >= 0)

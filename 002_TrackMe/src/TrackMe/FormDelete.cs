@@ -162,22 +162,7 @@ namespace TrackMe
 		private void buttonGetTrips_Click(object sender, System.EventArgs e)
 		{
 			string cPrevious = comboBoxTripName.Text;
-			string cTrips = m_FormParent.GetTripList(m_FormParent.Config.Remote);
-
-			// The remote answer is "Result:a|b" and the local one "a|b"; an empty answer means
-			// no trips or an error the parent already reported.
-			cTrips = cTrips.Replace("Result:", "");
-
-			comboBoxTripName.Items.Clear();
-			comboBoxTripName.Items.Add("<Any>");
-			comboBoxTripName.Items.Add("<None>");
-			foreach (string cTrip in cTrips.Split('|'))
-			{
-				if (cTrip != "")
-				{
-					comboBoxTripName.Items.Add(cTrip);
-				}
-			}
+			FormTrips.FillTripList(comboBoxTripName.Items, m_FormParent.GetTripList(m_FormParent.Config.Remote), "<Any>", "<None>");
 
 			int nIndex = comboBoxTripName.Items.IndexOf(cPrevious);
 			comboBoxTripName.SelectedIndex = (nIndex >= 0) ? nIndex : 0;

@@ -4,6 +4,7 @@
  * one instance and shows it modeless, so "Done" and closing the window only hide it.
  */
 using System;
+using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -132,18 +133,25 @@ namespace TrackMe
 
 		private void RefreshList()
 		{
-			string cTrips = m_FormParent.GetTripList(m_FormParent.Config.Remote);
+			FillTripList(listBoxTrips.Items, m_FormParent.GetTripList(m_FormParent.Config.Remote));
+		}
 
-			// The remote answer is "Result:a|b" and the local one "a|b"; an empty answer means
-			// no trips or an error the parent already reported.
-			cTrips = cTrips.Replace("Result:", "");
-
-			listBoxTrips.Items.Clear();
-			foreach (string cTrip in cTrips.Split('|'))
+		/// <summary>
+		/// Fills a list with its first items and the trips of a GetTripList answer: "Result:a|b" when
+		/// remote, "a|b" when local; an empty answer means no trips or an error the parent already reported.
+		/// </summary>
+		internal static void FillTripList(IList items, string cTrips, params string[] aFirst)
+		{
+			items.Clear();
+			foreach (string cItem in aFirst)
+			{
+				items.Add(cItem);
+			}
+			foreach (string cTrip in cTrips.Replace("Result:", "").Split('|'))
 			{
 				if (cTrip != "")
 				{
-					listBoxTrips.Items.Add(cTrip);
+					items.Add(cTrip);
 				}
 			}
 		}

@@ -3,7 +3,6 @@
  * and scaling a picture down to a JPEG before it is uploaded.
  */
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -15,14 +14,7 @@ namespace Utils
     {
         public static string[] ReadAllLines(string cFile, Encoding encoding)
         {
-            List<string> aLines = new List<string>();
-            using (StreamReader reader = new StreamReader(cFile, encoding))
-            {
-                string cLine;
-                while ((cLine = reader.ReadLine()) != null)
-                    aLines.Add(cLine);
-            }
-            return aLines.ToArray();
+            return File.ReadAllLines(cFile, encoding);
         }
 
         public static void AddLog(string cFile, string cText)
