@@ -42,6 +42,15 @@ namespace Tests
             return main;
         }
 
+        // Runs a test on a new main window; the test may change the culture (the device's), which is restored.
+        public static void Run(Action<FormMain> test, params string[] aConfig)
+        {
+            CultureInfo ci = CultureInfo.CurrentCulture;
+            FormMain main = Start(aConfig);
+            try { test(main); }
+            finally { Close(main); Thread.CurrentThread.CurrentCulture = ci; }
+        }
+
         // A database file made from schema.sql, as the build makes local.sdf.
         public static void MakeDatabase(string cFile)
         {

@@ -33,8 +33,7 @@ namespace Tests
         [Fact]
         public void GeofenceSmsInsideOnceUntilReset()
         {
-            FormMain main = App.Start("Remote=False");
-            try
+            App.Run(main =>
             {
                 AddAlert(main, false);
                 int nBefore = Alerts();
@@ -57,18 +56,13 @@ namespace Tests
                 App.Click(main, "menuItemGFResetNotifications_Click");
                 App.Click(main, "timerGetData_Tick");
                 Assert.Equal(nBefore + 2, Alerts());
-            }
-            finally
-            {
-                App.Close(main);
-            }
+            }, "Remote=False");
         }
 
         [Fact]
         public void GeofenceSmsOutsideOnlyWhenLeft()
         {
-            FormMain main = App.Start("Remote=False");
-            try
+            App.Run(main =>
             {
                 AddAlert(main, true);
                 int nBefore = Alerts();
@@ -81,18 +75,13 @@ namespace Tests
                 App.Click(main, "timerGetData_Tick");
                 Assert.Equal(nBefore + 1, Alerts());
                 Assert.Contains("Current position located OUTSIDE area.", ReadLog("SMS_OUTBOX"));
-            }
-            finally
-            {
-                App.Close(main);
-            }
+            }, "Remote=False");
         }
 
         [Fact]
         public void ShowPositionOnMapFromMenuAndButton()
         {
-            FormMain main = App.Start("Remote=True", "Username=u", "Password=p");
-            try
+            App.Run(main =>
             {
                 App.Click(main, "buttonStart_Click");
                 App.Click(main, "pictureBoxShowCurrentPosition_Click");
@@ -102,36 +91,26 @@ namespace Tests
                 App.Click(main, "pictureBoxShowCurrentPosition_Click");
                 App.Pump(1000);
                 Assert.Contains("http://tracking-server.example:80/trackme/gm.php?lat=48.5&long=11.25", ReadLog("BROWSER_LOG"));
-            }
-            finally
-            {
-                App.Close(main);
-            }
+            }, "Remote=True", "Username=u", "Password=p");
         }
 
         [Fact]
         public void PowerKeptAwakeWhileTrackingAndScreenOff()
         {
-            FormMain main = App.Start("Remote=False");
-            try
+            App.Run(main =>
             {
                 int nLength = ReadLog("COREDLL_LOG").Length;
                 App.Click(main, "buttonStart_Click");
                 App.Click(main, "buttonStop_Click");
                 App.Click(main, "menuItemTurnOffScreen_Click");
                 Assert.Equal("PowerPolicyNotify 3 1\nPowerPolicyNotify 3 0\nSetSystemPowerState (null) 0x00100000 0x1000\n", ReadLog("COREDLL_LOG").Substring(nLength));
-            }
-            finally
-            {
-                App.Close(main);
-            }
+            }, "Remote=False");
         }
 
         [Fact]
         public void HelpAndAboutLinksOpenBrowser()
         {
-            FormMain main = App.Start("Remote=False");
-            try
+            App.Run(main =>
             {
                 int nLength = ReadLog("BROWSER_LOG").Length;
                 App.Click(main, "menuItemHelp_Click");
@@ -150,11 +129,7 @@ namespace Tests
                 Assert.Equal(4, aURLs.Length);
                 Assert.Contains("http://www.melremex.example/trackme_eng.html", aURLs);
                 Assert.Contains("http://author.example/bin/trackme/TrackMe.CAB", aURLs);
-            }
-            finally
-            {
-                App.Close(main);
-            }
+            }, "Remote=False");
         }
     }
 }

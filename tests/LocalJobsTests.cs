@@ -19,15 +19,6 @@ namespace Tests
 
         static string Read(string cFile) { return File.ReadAllText(Path.Combine(App.Dir, cFile)); }
 
-        // Runs a test on a new main window; the test may change the culture (the device's), which is restored.
-        static void Run(Action<FormMain> test, params string[] aConfig)
-        {
-            CultureInfo ci = CultureInfo.CurrentCulture;
-            FormMain main = App.Start(aConfig);
-            try { test(main); }
-            finally { App.Close(main); System.Threading.Thread.CurrentThread.CurrentCulture = ci; }
-        }
-
         static int Int(FormMain main, string cSQL) { return Convert.ToInt32(App.Scalar(main, cSQL)); }
 
         static void Sql(FormMain main, string cSQL)
@@ -97,7 +88,7 @@ namespace Tests
             int nBG = Color.FromArgb(10, 20, 30).ToArgb();
             string cShown = null;
             string[] aSaved = null;
-            Run(main =>
+            App.Run(main =>
             {
                 Sql(main, "INSERT INTO Trips (Name) VALUES ('a')");
                 App.Click(main, "menuItemManageTrips_Click");
@@ -124,7 +115,7 @@ namespace Tests
                 Assert.Equal(nBG, ((Form)App.Get(main, "m_Trips")).BackColor.ToArgb());
             }, "TripName=old");
 
-            Run(main =>
+            App.Run(main =>
             {
                 Assert.Equal("False|trip1|bob|75", main.Config.Remote + "|" + main.Config.TripName + "|" + main.Config.Username + "|" + main.Config.ConsecutiveDistance);
                 Assert.Equal(nBG, ((Control)App.Get(main, "panelInfo")).BackColor.ToArgb());
@@ -149,7 +140,7 @@ namespace Tests
                 "LogGPSPositions=True", "MinimumSatellites=4", "AutomaticTrip=True", "UploadMinutes=2", "UploadSeconds=5", "OfflineMode2=2",
                 "OfflineAuto=False", "Consecutive=False", "ConsecutiveDistance=60", "ServerIP=h.example", "ServerFolder=/f", "ServerExtension=asp",
                 "ServerPort=81", "FGColor=#102030", "BGColor=#405060", "KML=True", "GPX=True" };
-            Run(main =>
+            App.Run(main =>
             {
                 App.Answer(() => App.Click(main, "menuItemConfig_Click"), f => App.Click(f, "menuItemOK_Click"));
                 Assert.Equal(aConfig, File.ReadAllLines(Config));
@@ -159,7 +150,7 @@ namespace Tests
         [Fact]
         public void LocalTrackingStoresPositionsUnderTrip()
         {
-            Run(main =>
+            App.Run(main =>
             {
                 Track(main, 48.1, 11.5);
                 Tick(main);
@@ -177,7 +168,7 @@ namespace Tests
         [Fact]
         public void LocalTrackingSkipsFewSatellitesAndNearPositions()
         {
-            Run(main =>
+            App.Run(main =>
             {
                 Track(main, 48.1, 11.5, 4);
                 Tick(main);
@@ -203,7 +194,7 @@ namespace Tests
         [Fact]
         public void ExportWritesKmlOfTrip()
         {
-            Run(main =>
+            App.Run(main =>
             {
                 Seed(main);
                 Assert.Equal("21,11,0 20,10,0", Export(main, "a"));
@@ -215,7 +206,7 @@ namespace Tests
         [Fact]
         public void ExportFiltersNoTripAndDateRange()
         {
-            Run(main =>
+            App.Run(main =>
             {
                 Seed(main);
                 Assert.Equal("23,13,0", Export(main, "<None>"));
@@ -228,7 +219,7 @@ namespace Tests
         [Fact]
         public void DeleteRemovesPositionsOfTripAfterConfirmation()
         {
-            Run(main =>
+            App.Run(main =>
             {
                 Seed(main);
                 Assert.Equal(new[] { "Are you sure that you want to delete the selected GPS positions?" }, Choose(main, "menuItemDelete_Click", "a"));
@@ -240,7 +231,7 @@ namespace Tests
         [Fact]
         public void DeleteByNoTripAnyTripDateRangeAndNo()
         {
-            Run(main =>
+            App.Run(main =>
             {
                 Seed(main);
                 Choose(main, "menuItemDelete_Click", "<None>", answer: DialogResult.No);
@@ -255,7 +246,7 @@ namespace Tests
         [Fact]
         public void TripsAreListedAddedRenamedAndDeleted()
         {
-            Run(main =>
+            App.Run(main =>
             {
                 Seed(main);
                 App.Click(main, "menuItemManageTrips_Click");
@@ -285,7 +276,7 @@ namespace Tests
         [Fact]
         public void GeoFenceAlertsAreCreatedEditedAndDeleted()
         {
-            Run(main =>
+            App.Run(main =>
             {
                 Track(main, 48.1, 11.5);
                 App.Click(main, "menuItemGFShowAlerts_Click");
@@ -329,7 +320,7 @@ namespace Tests
         [Fact]
         public void GeoFenceCurrentPositionIsSavedUnderDeviceCulture()
         {
-            Run(main =>
+            App.Run(main =>
             {
                 System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
                 Track(main, 48.1, 11.5);
@@ -345,7 +336,7 @@ namespace Tests
         public void GeoFenceEnableDisableResetFromMenuAndOptions()
         {
             const string Sums = "SELECT sum(Enabled) || '|' || sum(Notified) FROM GeoFence";
-            Run(main =>
+            App.Run(main =>
             {
                 Sql(main, "INSERT INTO GeoFence (Name, Enabled, Notified) VALUES ('a', 0, 1), ('b', 1, 1)");
                 App.Click(main, "buttonGeoFence_Click");
@@ -374,7 +365,7 @@ namespace Tests
         public void ForceUpdateStoresPositionWithLocalIconAndComments()
         {
             string cShown = null;
-            Run(main =>
+            App.Run(main =>
             {
                 App.Answer(() => App.Click(main, "menuItemForceUpdateNow_Click"), f => f.DialogResult = DialogResult.OK);
                 Assert.Equal("No valid positions available from GPS", App.Log(main).Last());
@@ -400,7 +391,7 @@ namespace Tests
         [Fact]
         public void GpsPowerSaveClosesPortAfterPositionAndReopensOnTick()
         {
-            Run(main =>
+            App.Run(main =>
             {
                 OpenNETCF.IO.Serial.Port port = (OpenNETCF.IO.Serial.Port)App.Get(main, "m_Port");
                 Track(main, 48.1, 11.5);
@@ -415,7 +406,7 @@ namespace Tests
         [Fact]
         public void GpsPositionsAndErrorsAreLogged()
         {
-            Run(main =>
+            App.Run(main =>
             {
                 Track(main, 48.1, 11.5);
                 Tick(main);
@@ -430,7 +421,7 @@ namespace Tests
         [Fact]
         public void ToolsWindowRunsJobAndLogIsCleared()
         {
-            Run(main =>
+            App.Run(main =>
             {
                 App.Click(main, "buttonTools_Click");
                 Form tools = (Form)App.Get(main, "m_Tools");

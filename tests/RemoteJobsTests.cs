@@ -28,14 +28,12 @@ namespace Tests
         private static void With(string cUser, Action<FormMain> test, params string[] aConfig)
         {
             Utils.Comm.Reset();
-            FormMain main = App.Start(aConfig.Concat(new string[] { "Remote=True", "Username=" + cUser, "Password=p" }).ToArray());
             try
             {
-                test(main);
+                App.Run(test, aConfig.Concat(new string[] { "Remote=True", "Username=" + cUser, "Password=p" }).ToArray());
             }
             finally
             {
-                App.Close(main);
                 Utils.Comm.Reset();
             }
         }

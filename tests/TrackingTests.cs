@@ -11,8 +11,7 @@ namespace Tests
         [Fact]
         public void StartReadsReceiverAndStopResets()
         {
-            FormMain main = App.Start("Remote=False");
-            try
+            App.Run(main =>
             {
                 App.Click(main, "buttonStart_Click");
                 Assert.Equal("Waiting for GPS response...", App.Text(main, "labelStatus"));
@@ -27,11 +26,7 @@ namespace Tests
                 App.Click(main, "buttonStop_Click");
                 Assert.Equal("No Connection.", App.Text(main, "labelStatus"));
                 Assert.False(((OpenNETCF.IO.Serial.Port)App.Get(main, "m_Port")).IsOpen);
-            }
-            finally
-            {
-                App.Close(main);
-            }
+            }, "Remote=False");
         }
     }
 }
