@@ -97,13 +97,14 @@ namespace TrackMe
 			// 
 			this.linkLabel1.Location = new System.Drawing.Point(50, 232);
 			this.linkLabel1.Name = "linkLabel1";
-			this.linkLabel1.Size = new System.Drawing.Size(145, 13);
+			this.linkLabel1.Size = new System.Drawing.Size(145, 18);
 			this.linkLabel1.TabIndex = 2;
 			this.linkLabel1.Text = "Please visit my website!";
 			this.linkLabel1.Click += new System.EventHandler(this.linkLabel1_Click_1);
 			// 
 			// labelText
 			// 
+			this.labelText.Font = new System.Drawing.Font("Tahoma", 7F, System.Drawing.FontStyle.Regular);
 			this.labelText.Location = new System.Drawing.Point(13, 43);
 			this.labelText.Name = "labelText";
 			this.labelText.Size = new System.Drawing.Size(215, 173);
@@ -123,7 +124,7 @@ namespace TrackMe
 			// 
 			this.linkLabel2.Location = new System.Drawing.Point(50, 250);
 			this.linkLabel2.Name = "linkLabel2";
-			this.linkLabel2.Size = new System.Drawing.Size(145, 13);
+			this.linkLabel2.Size = new System.Drawing.Size(145, 18);
 			this.linkLabel2.TabIndex = 3;
 			this.linkLabel2.Text = "Download latest version";
 			this.linkLabel2.Click += new System.EventHandler(this.linkLabel2_Click);
@@ -140,7 +141,7 @@ namespace TrackMe
 			this.Controls.Add(this.labelText);
 			this.Controls.Add(this.linkLabel1);
 			this.Controls.Add(this.linkLabelDonate);
-			this.ForeColor = System.Drawing.Color.White;
+			this.ForeColor = System.Drawing.Color.Black;
 			this.Menu = this.mainMenu;
 			this.Name = "FormAbout";
 			this.Text = "About";

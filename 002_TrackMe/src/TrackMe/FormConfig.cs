@@ -2,7 +2,7 @@
  * Shows the configuration dialog. Config creates it once, fills its public controls in ShowConfig,
  * shows it modally and reads the controls back when OK sets DialogResult. The form itself only
  * fetches the trip list on request, picks colours, hides the Remote tab while local storage is
- * chosen, and refuses OK while a numeric field does not hold a whole number.
+ * chosen, and offers the baud rates that FormMain opens the port at.
  */
 using System;
 using System.Drawing;
@@ -108,7 +108,7 @@ namespace TrackMe
 			{
 				comboBoxPort.Items.Add("COM" + nPort.ToString());
 			}
-			comboBoxBaudRate.Items.AddRange(new object[] { "2400", "4800", "9600", "14400", "19200", "38400", "56000", "57600" });
+			comboBoxBaudRate.Items.AddRange(new object[] { "2400", "4800", "9600", "14400" });
 			// 4800 stays selected when the configured rate is not in the list, so Config can
 			// always parse the text back.
 			comboBoxBaudRate.SelectedIndex = 1;

@@ -145,6 +145,7 @@ namespace TrackMe {
             // 
             // buttonAssignCurrentPosition
             // 
+            this.buttonAssignCurrentPosition.Font = new System.Drawing.Font("Tahoma", 7F, System.Drawing.FontStyle.Regular);
             this.buttonAssignCurrentPosition.Location = new System.Drawing.Point(32, 45);
             this.buttonAssignCurrentPosition.Name = "buttonAssignCurrentPosition";
             this.buttonAssignCurrentPosition.Size = new System.Drawing.Size(170, 20);
