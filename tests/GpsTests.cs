@@ -31,7 +31,6 @@ namespace Tests
         public void Dispose()
         {
             m_Gps.Stop();
-            // Gps keeps its port in a static: a later finalizer would close the next test's port.
             GC.SuppressFinalize(m_Gps);
             File.Delete(m_cFile);
         }
@@ -65,6 +64,24 @@ namespace Tests
             Assert.Equal("A", m_Last.GPRMCStatus);
             Assert.Equal(5.144, (double)m_Last.nSpeed, 3);
             Assert.Equal(84.4, (double)m_Last.nAngle, 3);
+        }
+
+        [Fact]
+        public void AnotherGpsLeavesThePortOpen()
+        {
+            Assert.False(m_Gps.Start());
+            new Gps();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.True(m_Gps.Opened);
+            Feed("$GPGGA,123519,4807.038,N,01131.324,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n");
+            WaitEvents(1);
+        }
+
+        [Fact]
+        public void IntegerPartInACommaCulture()
+        {
+            Assert.Equal(48, GPS.Utils.Math.GetIntegerPart(48.07038, new System.Globalization.CultureInfo("de-DE")));
         }
 
         [Fact]

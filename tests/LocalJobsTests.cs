@@ -316,6 +316,21 @@ namespace Tests
             }, "Remote=False");
         }
 
+        [Fact]
+        public void GeoFenceRejectsTextAndKeepsSixDecimals()
+        {
+            App.Run(main =>
+            {
+                App.Click(main, "menuItemGFShowAlerts_Click");
+                FormGFList list = Shown<FormGFList>();
+                Assert.Single(App.Answer(() => App.Click(list, "menuItemNew_Click"), f => { ((FormGFEdit)f).textBoxLat.Text = "north"; f.DialogResult = DialogResult.OK; }));
+                Assert.Equal(0, Int(main, "SELECT count(*) FROM GeoFence"));
+                App.Answer(() => App.Click(list, "menuItemNew_Click"), f => { ((FormGFEdit)f).textBoxLat.Text = "48.123456"; f.DialogResult = DialogResult.OK; });
+                Assert.Equal(1, Int(main, "SELECT count(*) FROM GeoFence WHERE Latitude = 48.123456"));
+                list.Close();
+            }, "Remote=False");
+        }
+
         // The edit fields hold numbers in the device's culture (ShowRecord, SaveRecord), so must the assigned position.
         [Fact]
         public void GeoFenceCurrentPositionIsSavedUnderDeviceCulture()

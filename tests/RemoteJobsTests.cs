@@ -498,6 +498,7 @@ namespace Tests
             {
                 StartGps(main);
                 Track(main, 1.0, 170.0);
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
                 App.Click(main, "menuItemFindClosestBuddy_Click");
                 List<string> aLog = App.Log(main);
                 int i = aLog.IndexOf("Your closest buddy was located");

@@ -86,9 +86,9 @@ namespace GPS
         /// </summary>
         private int m_LastRead;
         /// <summary>
-        /// Static, so every Gps instance shares one port and each constructor replaces it.
+        /// The port this Gps instance opens, reads and closes.
         /// </summary>
-        private static Port m_Port;
+        private Port m_Port;
         /// <summary>
         /// Fixed en-US culture, so '.' is the decimal separator when NMEA numbers are parsed,
         /// whatever the device locale; it is static and is reset by every constructor.

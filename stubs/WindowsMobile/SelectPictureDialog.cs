@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 namespace Microsoft.WindowsMobile.Forms
 {
-    public class SelectPictureDialog
+    public class SelectPictureDialog : IDisposable
     {
         private OpenFileDialog m_Dialog;
 
@@ -25,6 +25,11 @@ namespace Microsoft.WindowsMobile.Forms
         public DialogResult ShowDialog()
         {
             return m_Dialog.ShowDialog();
+        }
+
+        public void Dispose()
+        {
+            m_Dialog.Dispose();
         }
     }
 }

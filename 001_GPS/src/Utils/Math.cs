@@ -1,6 +1,6 @@
 /*
  * Takes a value's integer part by formatting it in the given culture and parsing the text before
- * the first dot; for 48.07038 this gives 48.
+ * that culture's decimal separator; for 48.07038 this gives 48.
  */
 using System;
 using System.Windows.Forms;
@@ -15,8 +15,8 @@ namespace GPS.Utils
         public static int GetIntegerPart(double nValue, CultureInfo ci)
         {
             string cTemp = nValue.ToString(ci);
-            string[] cArray = cTemp.Split(new char[] { '.' });
-            return int.Parse(cArray[0]);
+            string[] cArray = cTemp.Split(new string[] { ci.NumberFormat.NumberDecimalSeparator }, StringSplitOptions.None);
+            return int.Parse(cArray[0], ci);
         }
     }
 }

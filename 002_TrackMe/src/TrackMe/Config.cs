@@ -636,9 +636,10 @@ namespace TrackMe
                 sw.WriteLine("GPX=" + m_bGPX.ToString());
                 sw.Close();
             }
-            catch
+            catch (Exception e)
             {
                 sw.Close();
+                Utils.Generic.ShowErrorMessage(e.Message);
             }
         }
         private string LoadValue(string[] aValues, string cValue)

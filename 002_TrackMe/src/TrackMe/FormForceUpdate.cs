@@ -281,6 +281,7 @@ namespace TrackMe
 					// Declining the upload keeps the local file path in the field instead of a
 					// server result.
 					textBoxImage.Text=dlg.FileName;
+					dlg.Dispose();
 
 					return;
 				}
@@ -295,6 +296,7 @@ namespace TrackMe
 				}
 		
 			}
+			dlg.Dispose();
 
 
 		}

@@ -25,62 +25,66 @@ namespace TrackMe {
         }
 
         public void SaveRecord() {
-            m_DB.ClearParameters();
-            if (textBoxName.Text != "") {
-                m_DB.AddParameter("Name", SqlDbType.NVarChar, textBoxName.Text);
-            } else {
-                m_DB.AddParameter("Name", SqlDbType.NVarChar, "my alert");
-            }
-            m_DB.AddParameter("Enabled", SqlDbType.Bit, checkBoxEnabled.Checked);
-            if (textBoxLat.Text != "") {
-                m_DB.AddParameter("Latitude", SqlDbType.Float, float.Parse(textBoxLat.Text));
-            } else {
-                m_DB.AddParameter("Latitude", SqlDbType.Float, DBNull.Value);
-            }
-            if (textBoxLong.Text != "") {
-                m_DB.AddParameter("Longitude", SqlDbType.Float, float.Parse(textBoxLong.Text));
-            } else {
-                m_DB.AddParameter("Longitude", SqlDbType.Float, DBNull.Value);
-            }
-            m_DB.AddParameter("FireOutside", SqlDbType.Bit, radioButtonOutside.Checked);
-            m_DB.AddParameter("SendEmail", SqlDbType.Bit, checkBoxSendEmail.Checked);
-            if (textBoxEmail.Text != "") {
-                m_DB.AddParameter("Email", SqlDbType.NVarChar, textBoxEmail.Text);
-            } else {
-                m_DB.AddParameter("Email", SqlDbType.NVarChar, DBNull.Value);
-            }
+            try {
+                m_DB.ClearParameters();
+                if (textBoxName.Text != "") {
+                    m_DB.AddParameter("Name", SqlDbType.NVarChar, textBoxName.Text);
+                } else {
+                    m_DB.AddParameter("Name", SqlDbType.NVarChar, "my alert");
+                }
+                m_DB.AddParameter("Enabled", SqlDbType.Bit, checkBoxEnabled.Checked);
+                if (textBoxLat.Text != "") {
+                    m_DB.AddParameter("Latitude", SqlDbType.Float, double.Parse(textBoxLat.Text));
+                } else {
+                    m_DB.AddParameter("Latitude", SqlDbType.Float, DBNull.Value);
+                }
+                if (textBoxLong.Text != "") {
+                    m_DB.AddParameter("Longitude", SqlDbType.Float, double.Parse(textBoxLong.Text));
+                } else {
+                    m_DB.AddParameter("Longitude", SqlDbType.Float, DBNull.Value);
+                }
+                m_DB.AddParameter("FireOutside", SqlDbType.Bit, radioButtonOutside.Checked);
+                m_DB.AddParameter("SendEmail", SqlDbType.Bit, checkBoxSendEmail.Checked);
+                if (textBoxEmail.Text != "") {
+                    m_DB.AddParameter("Email", SqlDbType.NVarChar, textBoxEmail.Text);
+                } else {
+                    m_DB.AddParameter("Email", SqlDbType.NVarChar, DBNull.Value);
+                }
             
-            if (textBoxDistance.Text != "") {
-                m_DB.AddParameter("Distance", SqlDbType.Float, float.Parse(textBoxDistance.Text));
-            } else {
-                m_DB.AddParameter("Distance", SqlDbType.Float, 10);
-            }
-            if (textBoxComments.Text != "") {
-                m_DB.AddParameter("Comments", SqlDbType.NVarChar, textBoxComments.Text);
-            } else {
-                m_DB.AddParameter("Comments", SqlDbType.NVarChar, DBNull.Value);
-            }
-            m_DB.AddParameter("Notified", SqlDbType.Bit, checkBoxNotified.Checked);
-            m_DB.AddParameter("SendSMS", SqlDbType.Bit, checkBoxSendSMS.Checked);
-            if (textBoxSMS.Text != "") {
-                m_DB.AddParameter("SMS", SqlDbType.NVarChar, textBoxSMS.Text);
-            } else {
-                m_DB.AddParameter("SMS", SqlDbType.NVarChar, DBNull.Value);
-            }
+                if (textBoxDistance.Text != "") {
+                    m_DB.AddParameter("Distance", SqlDbType.Float, float.Parse(textBoxDistance.Text));
+                } else {
+                    m_DB.AddParameter("Distance", SqlDbType.Float, 10);
+                }
+                if (textBoxComments.Text != "") {
+                    m_DB.AddParameter("Comments", SqlDbType.NVarChar, textBoxComments.Text);
+                } else {
+                    m_DB.AddParameter("Comments", SqlDbType.NVarChar, DBNull.Value);
+                }
+                m_DB.AddParameter("Notified", SqlDbType.Bit, checkBoxNotified.Checked);
+                m_DB.AddParameter("SendSMS", SqlDbType.Bit, checkBoxSendSMS.Checked);
+                if (textBoxSMS.Text != "") {
+                    m_DB.AddParameter("SMS", SqlDbType.NVarChar, textBoxSMS.Text);
+                } else {
+                    m_DB.AddParameter("SMS", SqlDbType.NVarChar, DBNull.Value);
+                }
 
 
-            string szSQL = "";
-            if (m_nID == null) {
-                szSQL = "Insert into GeoFence (Name,Enabled,Latitude,Longitude,FireOutside,SendEmail,Email,Distance,Comments,Notified,SendSMS,SMS) ";
-                szSQL += "VALUES (@Name,@Enabled,@Latitude,@Longitude,@FireOutside,@SendEmail,@Email,@Distance,@Comments,@Notified,@SendSMS,@SMS)";
-            } else {
-                m_DB.AddParameter("ID", SqlDbType.Int, (int)m_nID);
-                szSQL = "Update GeoFence Set Name=@Name,Enabled=@Enabled,Latitude=@Latitude,Longitude=@Longitude,FireOutside=@FireOutside,SendEmail=@SendEmail,Email=@Email,Distance=@Distance,Comments=@Comments,Notified=@Notified,SendSMS=@SendSMS,SMS=@SMS ";
-                szSQL += "WHERE ID=@ID";
-            }
-            bool bRes = m_DB.RunQuery(szSQL);
-            if (bRes == true) {
-                Utils.Generic.ShowErrorMessage("Error: " + m_DB.LastError);
+                string szSQL = "";
+                if (m_nID == null) {
+                    szSQL = "Insert into GeoFence (Name,Enabled,Latitude,Longitude,FireOutside,SendEmail,Email,Distance,Comments,Notified,SendSMS,SMS) ";
+                    szSQL += "VALUES (@Name,@Enabled,@Latitude,@Longitude,@FireOutside,@SendEmail,@Email,@Distance,@Comments,@Notified,@SendSMS,@SMS)";
+                } else {
+                    m_DB.AddParameter("ID", SqlDbType.Int, (int)m_nID);
+                    szSQL = "Update GeoFence Set Name=@Name,Enabled=@Enabled,Latitude=@Latitude,Longitude=@Longitude,FireOutside=@FireOutside,SendEmail=@SendEmail,Email=@Email,Distance=@Distance,Comments=@Comments,Notified=@Notified,SendSMS=@SendSMS,SMS=@SMS ";
+                    szSQL += "WHERE ID=@ID";
+                }
+                bool bRes = m_DB.RunQuery(szSQL);
+                if (bRes == true) {
+                    Utils.Generic.ShowErrorMessage("Error: " + m_DB.LastError);
+                }
+            } catch (Exception xc) {
+                Utils.Generic.ShowErrorMessage(xc.Message);
             }
         }
 
@@ -119,8 +123,8 @@ namespace TrackMe {
         public void ShowRecord(int nID) {
             
             bool bRes = false;
+            System.Data.SqlServerCe.SqlCeDataReader sqlreader = null;
             try {
-                System.Data.SqlServerCe.SqlCeDataReader sqlreader = null;
                 bRes = m_DB.GetResultset("Select * FROM GeoFence WHERE ID=" + nID.ToString(), ref sqlreader);
                 if (bRes == false ) {
                     if (sqlreader.Read()) {
@@ -169,12 +173,14 @@ namespace TrackMe {
                         } else {
                             labelDistanceArea.Text = "Distance area (Km):";
                         }
-                        sqlreader.Close();
                     }
+                    sqlreader.Close();
                 } else {
                     throw new Exception();
                 }
             } catch (Exception xc) {
+                if (sqlreader != null)
+                    sqlreader.Close();
                 Utils.Generic.ShowErrorMessage(xc.Message);
             }
         }

@@ -779,6 +779,7 @@ namespace TrackMe
                         cNEMAMessage = m_cGPSBufferRemaining.Substring(0, nPos);
                         m_cGPSBufferRemaining = m_cGPSBufferRemaining.Substring(nPos + 2, m_cGPSBufferRemaining.Length - nPos - 2);
                         if (cNEMAMessage.StartsWith("$GPGGA"))
+                        lock (this)
                         {
                             m_stLastPositionRead.cGPSMessage = cNEMAMessage;
                             m_stLastPositionRead.dtOccurred = DateTime.Now;
@@ -851,7 +852,8 @@ namespace TrackMe
         }
         private bool UploadLastPosition(object cIconName, object cComments, object cImageURL, bool bCheckConsecutive, bool bCheckExport)
         {
-            Generic.stGPSPosition st = m_stLastPositionRead;
+            Generic.stGPSPosition st;
+            lock (this) st = m_stLastPositionRead;
             if (st.cGPSMessage == "" || st.cGPSMessage == null)
                 return true;
 
@@ -994,7 +996,7 @@ namespace TrackMe
                                 if (cIconName != null)
                                     cRequest += "&iconname=" + (String)cIconName;
                                 if(cComments!=null)
-                                    cRequest += "&comments=" + (String)cComments;
+                                    cRequest += "&comments=" + Uri.EscapeDataString((String)cComments);
                                 if (cImageURL != null)
                                     cRequest += "&imageurl=" + (String)cImageURL;
 
@@ -1498,7 +1500,8 @@ namespace TrackMe
 
         public bool GetCurrentPosition(ref double nLatitude, ref double nLongitude)
         {
-            Generic.stGPSPosition st = m_stLastPositionRead;
+            Generic.stGPSPosition st;
+            lock (this) st = m_stLastPositionRead;
             if (st.cGPSMessage == "" || st.cGPSMessage == null)
                 return true;
 
@@ -1681,10 +1684,10 @@ namespace TrackMe
             Comm.Reset();
             PowerSettings.DisableDeviceSleep();
             bool bError = false;
+            SqlCeDataReader dr=null;
 
             try
             {
-                SqlCeDataReader dr=null;
                 string cURL = "";
                 string cData = "";
                 double nLatitude, nLongitude, nSpeed, nAltitude;
@@ -1780,7 +1783,7 @@ namespace TrackMe
                             if (oIconName != null)
                                 cURL += "&iconname=" + (String)oIconName;
                             if (oComments != null)
-                                cURL += "&comments=" + (String)oComments;
+                                cURL += "&comments=" + Uri.EscapeDataString((String)oComments);
                             if (cImageURL != null)
                                 cURL += "&imageurl=" + (String)cImageURL;
 
@@ -1870,6 +1873,8 @@ namespace TrackMe
             catch (System.Exception ex)
             {
                 bError = true;
+                if (dr != null)
+                    dr.Close();
                 AddText("Error processing offline data: " + ex.Message);
             }
 
@@ -1939,11 +1944,11 @@ namespace TrackMe
 
                         string[] cParts = cData.Split('|');
 
-                        int nClosest = (int)double.Parse(cParts[0]);
+                        int nClosest = (int)double.Parse(cParts[0], Program.m_ci);
                         AddText("Your closest buddy was located", Color.DarkBlue);
                         if (m_Config.Unit == (int)Generic.MeasurementUnit.Kilometers)
                         {
-                            AddText(((int)Generic.MilesToKilometers(double.Parse(cParts[0]))) + " km away", Color.DarkBlue);
+                            AddText(((int)Generic.MilesToKilometers(double.Parse(cParts[0], Program.m_ci))) + " km away", Color.DarkBlue);
                         }
                         else
                         {
@@ -2072,17 +2077,21 @@ namespace TrackMe
                     cQuery = "DELETE FROM Positions WHERE 1=1";
                 }
 
+                m_DB.ClearParameters();
                 if (dtFrom != null)
                 {
-                    cQuery += " and DateOccurred>='" + ((DateTime)dtFrom).ToString() + "' ";
+                    cQuery += " and DateOccurred>=@DateFrom ";
+                    m_DB.AddParameter("DateFrom", SqlDbType.DateTime, dtFrom);
                 }
                 if (dtTo != null)
                 {
-                    cQuery += " and DateOccurred<='" + ((DateTime)dtTo).ToString() + "' ";
+                    cQuery += " and DateOccurred<=@DateTo ";
+                    m_DB.AddParameter("DateTo", SqlDbType.DateTime, dtTo);
                 }
 
                 if (!m_DB.RunQuery(cQuery))
                 {
+                    bError = false;
                     AddText("Positions deleted correctly.", Color.DarkBlue);
                 }
                 else

@@ -138,6 +138,7 @@ namespace Utils
         public bool GetScalar(string cSQL, ref object nOut)
         {
             bool lError = false;
+            SqlCeCommand odbCmd = null;
 
             try
             {
@@ -146,7 +147,7 @@ namespace Utils
                     throw new Exception("Database not open");
                 }
 
-                SqlCeCommand odbCmd = m_cConn.CreateCommand();
+                odbCmd = m_cConn.CreateCommand();
 
                 odbCmd.CommandText = cSQL;
 
@@ -158,13 +159,16 @@ namespace Utils
                 // ExecuteScalar yields the first column of the first row, or null when no row
                 // comes back, and on an exception nOut keeps its earlier value.
                 nOut = odbCmd.ExecuteScalar();
-
-                odbCmd.Dispose();
             }
             catch (Exception oErr)
             {
                 lError = true;
                 m_cLastError = oErr.Message;
+            }
+            finally
+            {
+                if (odbCmd != null)
+                    odbCmd.Dispose();
             }
 
             return lError;
@@ -207,6 +211,7 @@ namespace Utils
 
         public bool RunQuery(string cSQL)
         {
+            SqlCeCommand odbCmd = null;
             try
             {
                 if (m_cConn.State != ConnectionState.Open)
@@ -214,7 +219,7 @@ namespace Utils
                     throw new Exception("Database not open");
                 }
 
-                SqlCeCommand odbCmd = m_cConn.CreateCommand();
+                odbCmd = m_cConn.CreateCommand();
 
                 odbCmd.CommandText = cSQL;
 
@@ -227,14 +232,17 @@ namespace Utils
                 // returns false.
                 odbCmd.ExecuteNonQuery();
 
-                odbCmd.Dispose();
-
                 return false;
             }
             catch (Exception oErr)
             {
                 m_cLastError = oErr.Message;
                 return true;
+            }
+            finally
+            {
+                if (odbCmd != null)
+                    odbCmd.Dispose();
             }
         }
     }
