@@ -31,7 +31,6 @@ namespace Tests
         public void Dispose()
         {
             m_Gps.Stop();
-            GC.SuppressFinalize(m_Gps);
             File.Delete(m_cFile);
         }
 

@@ -87,8 +87,7 @@ namespace Tests
             Assert.False(m_DB.GetScalar("Select count(*) from Positions WHERE DateOccurred>='2026-12-5 9:3:0' AND DateOccurred<='2026-12-5 10:0:0'", ref nCount));
             Assert.Equal(1, (int)nCount);
 
-            // DateTime.ToString() in the current culture.
-            Assert.False(m_DB.RunQuery("DELETE FROM Positions WHERE FK_Trips_ID is null and DateOccurred>='" + new DateTime(2026, 12, 5, 10, 0, 0).ToString() + "' and DateOccurred<='" + new DateTime(2026, 12, 31).ToString() + "' "));
+            Assert.False(m_DB.RunQuery("DELETE FROM Positions WHERE FK_Trips_ID is null and DateOccurred>='2026-12-5 10:0:0' and DateOccurred<='2026-12-31 0:0:0' "));
             Assert.False(m_DB.GetScalar("Select count(*) from Positions", ref nCount));
             Assert.Equal(1, (int)nCount);
         }

@@ -90,15 +90,14 @@ namespace System.Data.SqlServerCe
             get { return m_Parameters; }
         }
 
-        // Date literals such as '2026-12-5 9:3:0' or a DateTime.ToString() are written in the stored form.
+        // Date literals such as '2026-12-5 9:3:0' are written in the stored form.
         private static string NormalizeDates(string cSQL)
         {
             return Regex.Replace(cSQL, @"'(\d{1,4}[-/.]\d{1,2}[-/.]\d{1,4}[^']*)'", delegate(Match m)
             {
                 DateTime dt;
                 string cText = m.Groups[1].Value;
-                if (DateTime.TryParseExact(cText, "yyyy-M-d H:m:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out dt)
-                    || DateTime.TryParse(cText, CultureInfo.CurrentCulture, DateTimeStyles.None, out dt))
+                if (DateTime.TryParseExact(cText, "yyyy-M-d H:m:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out dt))
                     return "'" + dt.ToString(DateFormat, CultureInfo.InvariantCulture) + "'";
                 return m.Value;
             });
