@@ -6,7 +6,7 @@ set -u
 cd "$(dirname "$0")/.."
 ROOT=$PWD
 dotnet build tests/Tests.csproj -nologo -v q || exit 1
-dotnet build 001_GPS/example/GPSExample.csproj -nologo -v q || exit 1
+dotnet build GPS/example/GPSExample.csproj -nologo -v q || exit 1
 bash stubs/native/build.sh || exit 1
 
 WORK=$(mktemp -d)

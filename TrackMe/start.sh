@@ -7,7 +7,7 @@ cd "$(dirname "$0")/.."
 ROOT=$PWD
 WORK=${WORK:-/tmp/trackme}
 mkdir -p "$WORK"
-dotnet build 002_TrackMe/TrackMe.csproj -nologo -v q >/dev/null || exit 1
+dotnet build TrackMe/TrackMe.csproj -nologo -v q >/dev/null || exit 1
 bash stubs/native/build.sh || exit 1
 python3 stubs/gps_receiver.py "$WORK/gps4" stubs/sample.nmea & RECEIVER=$!
 python3 stubs/server.py 8399 "$WORK/server" 2>"$WORK/server.log" & SERVER=$!
@@ -15,5 +15,5 @@ sleep 1
 export COM4="$WORK/gps4" MONO_IOMAP=all http_proxy=http://127.0.0.1:8399 no_proxy=127.0.0.1,localhost
 export LD_LIBRARY_PATH="$ROOT/stubs/native/out" PATH="$ROOT/stubs:$PATH"
 export SMS_OUTBOX="$WORK/sms_outbox.txt" COREDLL_LOG="$WORK/coredll.log" BROWSER_LOG="$WORK/iexplore.log"
-mono 002_TrackMe/bin/Debug/net48/TrackMe.exe
+mono TrackMe/bin/Debug/net48/TrackMe.exe
 kill $RECEIVER $SERVER 2>/dev/null
