@@ -140,7 +140,7 @@ namespace GPS
             // Ensure COM port is closed
             Stop();
 
-            // Destroy the SerialCommLib COM port
+            // Destroy the OpenNETCF COM port
             m_Port.Dispose();
         }
         #endregion
@@ -284,14 +284,10 @@ namespace GPS
 
             try
             {
-                Byte[] data = new Byte[2048];
-                // The port's Input replaces the array allocated above, and its whole length is
-                // decoded.
-                data = m_Port.Input;
+                Byte[] data = m_Port.Input;
 
-                System.Text.Encoding ASCII = System.Text.Encoding.ASCII;
                 // Appending lets a sentence split across two callbacks be rejoined.
-                m_cGPSBufferRemaining += ASCII.GetString(data, 0, data.Length);
+                m_cGPSBufferRemaining += Encoding.ASCII.GetString(data, 0, data.Length);
 
                 string cBuffer;
 
@@ -345,15 +341,15 @@ namespace GPS
                                 // The value is ddmm.mmmm: 4807.038 / 100 gives 48 degrees,
                                 // 4807.038 − 4800 gives 7.038 minutes, and 48 + 7.038 / 60 is
                                 // about 48.1173.
-                                double nTemp = double.Parse(cData[2], m_ci);
-                                int nTemp2 = GPS.Utils.Math.GetIntegerPart(nTemp / 100, m_ci);
-                                double nTemp3 = nTemp - (100 * nTemp2);
-                                nTemp = (double)(nTemp2) + (nTemp3 / 60.0);
+                                double nLatitude = double.Parse(cData[2], m_ci);
+                                int nDeg = GPS.Utils.Math.GetIntegerPart(nLatitude / 100, m_ci);
+                                double nMin = nLatitude - (100 * nDeg);
+                                nLatitude = nDeg + (nMin / 60.0);
                                 // South latitudes become negative.
                                 if (cData[3] == "S")
-                                    nTemp = -nTemp;
+                                    nLatitude = -nLatitude;
 
-                                m_Location.nLatitude = nTemp;
+                                m_Location.nLatitude = nLatitude;
                             }
                             else
                                 m_Location.nLatitude = null;
@@ -363,13 +359,13 @@ namespace GPS
                             {
                                 // The same conversion on dddmm.mmmm: 01131.324 gives 11 + 31.324 /
                                 // 60, about 11.5221; West longitudes become negative.
-                                double nTemp = double.Parse(cData[4], m_ci);
-                                int nTemp2 = GPS.Utils.Math.GetIntegerPart(nTemp / 100, m_ci);
-                                double nTemp3 = nTemp - (100 * nTemp2);
-                                nTemp = (double)(nTemp2) + (nTemp3 / 60.0);
+                                double nLongitude = double.Parse(cData[4], m_ci);
+                                int nDeg = GPS.Utils.Math.GetIntegerPart(nLongitude / 100, m_ci);
+                                double nMin = nLongitude - (100 * nDeg);
+                                nLongitude = nDeg + (nMin / 60.0);
                                 if (cData[5] == "W")
-                                    nTemp = -nTemp;
-                                m_Location.nLongitude = nTemp;
+                                    nLongitude = -nLongitude;
+                                m_Location.nLongitude = nLongitude;
                             }
                             else
                                 m_Location.nLongitude = null;
@@ -406,11 +402,9 @@ namespace GPS
                             // RMC Speed
                             if (cData[7] != "")
                             {
-                                double dn = double.Parse(cData[7], m_ci);
                                 // RMC speed is in knots, and 0.514444444 converts it to m/s, so 10
                                 // knots gives about 5.144.
-                                dn = dn * 0.514444444;
-                                m_Location.nSpeed = dn;
+                                m_Location.nSpeed = double.Parse(cData[7], m_ci) * 0.514444444;
                             }
                             else
                                 m_Location.nSpeed = null;
@@ -418,9 +412,8 @@ namespace GPS
                             // RMC Angle
                             if (cData[8] != "")
                             {
-                                double dn = double.Parse(cData[8], m_ci);
                                 // Heading in degrees from field 8, stored as given.
-                                m_Location.nAngle = dn;
+                                m_Location.nAngle = double.Parse(cData[8], m_ci);
                             }
                             else
                                 m_Location.nAngle = null;
