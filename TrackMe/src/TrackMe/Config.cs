@@ -384,12 +384,12 @@ namespace TrackMe
             m_bAutoStart = false;
             m_bClearTripName = false;
 
-            m_nUnit = 0;
+            m_nUnit = (int)Utils.Generic.MeasurementUnit.Kilometers;
             m_bLogGPSPositions = false;
             m_nMinimumSatellites = 1;
             m_bAutomaticTrip = false;
             m_nUploadMinutes = 0;
-            m_nOfflineMode = 0;
+            m_nOfflineMode = (int)Utils.Generic.OfflineMode.FailureOnly;
             m_bOfflineAuto = false;
             m_nUploadSeconds = 30;
             m_bConsecutive = true;
@@ -649,7 +649,7 @@ namespace TrackMe
             foreach (string cEntry in aValues)
             {
                 aSplit = cEntry.Split(new char[] { '=' }, 2);
-                if (aSplit[0].ToString() == cValue)
+                if (aSplit[0] == cValue)
                 {
                     return aSplit[1];
                 }
@@ -705,7 +705,7 @@ namespace TrackMe
             m_FormConfig.checkBoxLogGPSPositions.Checked = m_bLogGPSPositions;
             m_FormConfig.textBoxMinimumSatellites.Text = m_nMinimumSatellites.ToString();
             m_FormConfig.checkBoxAutomaticTrip.Checked = m_bAutomaticTrip;
-            if (m_nUnit == 0)
+            if (m_nUnit == (int)Utils.Generic.MeasurementUnit.Kilometers)
             {
                 m_FormConfig.labelConsecutive.Text = "meters";
             }
@@ -717,13 +717,13 @@ namespace TrackMe
             m_FormConfig.textBoxUploadSeconds.Text = UploadSeconds.ToString();
             switch(OfflineMode)
             {
-                case 0:
+                case (int)Utils.Generic.OfflineMode.FailureOnly:
                     m_FormConfig.radioButtonOfflineUnable.Checked = true;
                     break;
-                case 1:
+                case (int)Utils.Generic.OfflineMode.Always:
                     m_FormConfig.radioButtonOfflineAlways.Checked = true;
                     break;
-                case 2:
+                case (int)Utils.Generic.OfflineMode.Never:
                     m_FormConfig.radioButtonOfflineNever.Checked = true;
                     break;
             }
@@ -816,17 +816,17 @@ namespace TrackMe
                 UploadSeconds = int.Parse(m_FormConfig.textBoxUploadSeconds.Text);
                 if (m_FormConfig.radioButtonOfflineUnable.Checked)
                 {
-                    m_nOfflineMode = 0;
+                    m_nOfflineMode = (int)Utils.Generic.OfflineMode.FailureOnly;
                 }
                 else
                 {
                     if (m_FormConfig.radioButtonOfflineAlways.Checked)
                     {
-                        m_nOfflineMode = 1;
+                        m_nOfflineMode = (int)Utils.Generic.OfflineMode.Always;
                     }
                     else
                     {
-                        m_nOfflineMode = 2;
+                        m_nOfflineMode = (int)Utils.Generic.OfflineMode.Never;
                     }
                 }
                 m_bOfflineAuto = m_FormConfig.checkBoxOfflineAuto.Checked;

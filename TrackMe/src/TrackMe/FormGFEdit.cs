@@ -113,7 +113,7 @@ namespace TrackMe {
             textBoxComments.Text = "";
             checkBoxNotified.Checked = false;
             textBoxDistance.Text = "";
-            if (m_FormParent.Config.Unit == 1) {
+            if (m_FormParent.Config.Unit == (int)Utils.Generic.MeasurementUnit.Miles) {
                 labelDistanceArea.Text = "Distance area (miles):";
             } else {
                 labelDistanceArea.Text = "Distance area (Km):";
@@ -168,7 +168,7 @@ namespace TrackMe {
                         } else {
                             textBoxComments.Text = "";
                         }
-                        if (m_FormParent.Config.Unit == 1) {
+                        if (m_FormParent.Config.Unit == (int)Utils.Generic.MeasurementUnit.Miles) {
                             labelDistanceArea.Text = "Distance area (miles):";
                         } else {
                             labelDistanceArea.Text = "Distance area (Km):";
