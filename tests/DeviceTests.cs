@@ -84,11 +84,11 @@ namespace Tests
             App.Run(main =>
             {
                 App.Click(main, "buttonStart_Click");
-                App.Click(main, "pictureBoxShowCurrentPosition_Click");
+                App.Click(main, "menuItemShowCurrentPosition_Click");
                 Assert.Contains("No valid positions available from GPS", App.Log(main));
 
                 App.Feed(App.Gga(48.5, 11.25, 8));
-                App.Click(main, "pictureBoxShowCurrentPosition_Click");
+                App.Click(main, "buttonShowCurrentPosition_Click");
                 App.Pump(1000);
                 Assert.Contains("http://tracking-server.example:80/trackme/gm.php?lat=48.5&long=11.25", ReadLog("BROWSER_LOG"));
             }, "Remote=True", "Username=u", "Password=p");
@@ -120,8 +120,8 @@ namespace Tests
                     if (form is FormAbout)
                         about = (FormAbout)form;
                 Assert.StartsWith("TrackMe (V1.0." + typeof(FormMain).Assembly.GetName().Version.Build, App.Text(about, "labelText"));
+                App.Click(about, "linkLabelDonate_Click");
                 App.Click(about, "linkLabel1_Click");
-                App.Click(about, "linkLabel1_Click_1");
                 App.Click(about, "linkLabel2_Click");
                 App.Click(about, "menuItemDone_Click");
                 App.Pump(1500);

@@ -209,7 +209,7 @@ namespace Tests
             NameValueCollection nvc = new NameValueCollection();
             nvc["username"] = "bob";
             nvc["action"] = "kml";
-            Assert.False(Comm.UploadFile3(cFile, m_cURL + "upload.php", nvc, 5000, ref cData), Comm.LastError);
+            Assert.False(Comm.UploadBinaryFile(cFile, m_cURL + "upload.php", nvc, 5000, ref cData), Comm.LastError);
             Assert.StartsWith("Result:0 POST", cData);
             Assert.Contains("name=\"username\"\r\n\r\nbob\r\n", m_cLastBody);
             Assert.Contains("name=\"action\"\r\n\r\nkml\r\n", m_cLastBody);

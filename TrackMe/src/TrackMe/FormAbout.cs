@@ -91,7 +91,7 @@ namespace TrackMe
 			this.linkLabelDonate.Size = new System.Drawing.Size(50, 20);
 			this.linkLabelDonate.TabIndex = 0;
 			this.linkLabelDonate.Text = "Donate";
-			this.linkLabelDonate.Click += new System.EventHandler(this.linkLabel1_Click);
+			this.linkLabelDonate.Click += new System.EventHandler(this.linkLabelDonate_Click);
 			// 
 			// linkLabel1
 			// 
@@ -100,7 +100,7 @@ namespace TrackMe
 			this.linkLabel1.Size = new System.Drawing.Size(145, 18);
 			this.linkLabel1.TabIndex = 2;
 			this.linkLabel1.Text = "Please visit my website!";
-			this.linkLabel1.Click += new System.EventHandler(this.linkLabel1_Click_1);
+			this.linkLabel1.Click += new System.EventHandler(this.linkLabel1_Click);
 			// 
 			// labelText
 			// 
@@ -150,13 +150,13 @@ namespace TrackMe
 		}
 		#endregion
 
-		private void linkLabel1_Click(object sender, System.EventArgs e)
+		private void linkLabelDonate_Click(object sender, System.EventArgs e)
 		{
 			String url = "https://www.paypal.com/cgi-bin/webscr?cmd=_xclick&business=donations%40author%2eexample&item_name=Donation%20to%20SampleSoft&no_shipping=1&no_note=1&tax=0&currency_code=USD&lc=US&bn=PP%2dDonationsBF&charset=UTF%2d8";
 			System.Diagnostics.Process.Start("IExplore", url);  
 		}
 
-		private void linkLabel1_Click_1(object sender, System.EventArgs e)
+		private void linkLabel1_Click(object sender, System.EventArgs e)
 		{
 			String url = "http://www.author.example";
 			System.Diagnostics.Process.Start("IExplore", url);

@@ -375,7 +375,7 @@ namespace TrackMe
             // menuItemShowCurrentPosition
             // 
             this.menuItemShowCurrentPosition.Text = "Show position on map";
-            this.menuItemShowCurrentPosition.Click += new System.EventHandler(this.pictureBoxShowCurrentPosition_Click);
+            this.menuItemShowCurrentPosition.Click += new System.EventHandler(this.menuItemShowCurrentPosition_Click);
             // 
             // menuItemAbout
             // 
@@ -763,25 +763,21 @@ namespace TrackMe
             {
                 try
                 {
-                    byte[] buffRead = new byte[2048];
-                    buffRead = m_Port.Input;
+                    byte[] buffRead = m_Port.Input;
 
-                    System.Text.Encoding enc = System.Text.Encoding.ASCII;
-                    String str = enc.GetString(buffRead, 0, buffRead.Length);
-
-                    m_cGPSBufferRemaining += str;
+                    m_cGPSBufferRemaining += System.Text.Encoding.ASCII.GetString(buffRead, 0, buffRead.Length);
 
                     int nPos = m_cGPSBufferRemaining.IndexOf("\r\n");
 
-                    string cNEMAMessage;
+                    string cNMEAMessage;
                     while (nPos != -1)
                     {
-                        cNEMAMessage = m_cGPSBufferRemaining.Substring(0, nPos);
+                        cNMEAMessage = m_cGPSBufferRemaining.Substring(0, nPos);
                         m_cGPSBufferRemaining = m_cGPSBufferRemaining.Substring(nPos + 2, m_cGPSBufferRemaining.Length - nPos - 2);
-                        if (cNEMAMessage.StartsWith("$GPGGA"))
+                        if (cNMEAMessage.StartsWith("$GPGGA"))
                         lock (this)
                         {
-                            m_stLastPositionRead.cGPSMessage = cNEMAMessage;
+                            m_stLastPositionRead.cGPSMessage = cNMEAMessage;
                             m_stLastPositionRead.dtOccurred = DateTime.Now;
                             m_stLastPositionRead.nLatitude = 0;
                             m_stLastPositionRead.nLongitude = 0;
@@ -799,7 +795,7 @@ namespace TrackMe
         }
 
         /// <summary>
-        /// Check if we have updated the last NEMA message.
+        /// Check if we have updated the last NMEA message.
         /// </summary>
         private void timerCheckConnection_Tick(object sender, System.EventArgs e)
         {
@@ -857,9 +853,7 @@ namespace TrackMe
             if (st.cGPSMessage == "" || st.cGPSMessage == null)
                 return true;
 
-            string cGPGGA = st.cGPSMessage;
-
-            string[] parts = cGPGGA.Split(',');
+            string[] parts = st.cGPSMessage.Split(',');
             if (parts.Length >= 10)
             {
                 if (parts[6] == "0")
@@ -910,11 +904,11 @@ namespace TrackMe
 
                         //Speed in seconds
                         TimeSpan dtDiff = st.dtOccurred.Subtract(m_stLastPositionUploaded.dtOccurred);
-                        st.nSpeed = nDist / (double)dtDiff.TotalSeconds;
+                        st.nSpeed = nDist / dtDiff.TotalSeconds;
 
                         if (bCheckConsecutive == true)
                         {
-                            if (m_Config.Unit == 1)
+                            if (m_Config.Unit == (int)Generic.MeasurementUnit.Miles)
                             {
                                 nDist = nDist * 3.2808399;
                             }
@@ -922,7 +916,7 @@ namespace TrackMe
                             {
                                 if (nDist > 0)
                                 {
-                                    if (m_Config.Unit == 1)
+                                    if (m_Config.Unit == (int)Generic.MeasurementUnit.Miles)
                                         AddText("Skipped. Dist: " + nDist.ToString("##.##") + " feet", Color.DarkBlue);
                                     else
                                         AddText("Skipped. Dist: " + nDist.ToString("##.##") + " meters", Color.DarkBlue);
@@ -1505,8 +1499,7 @@ namespace TrackMe
             if (st.cGPSMessage == "" || st.cGPSMessage == null)
                 return true;
 
-            string cGPGGA = st.cGPSMessage;
-            string[] parts = cGPGGA.Split(',');
+            string[] parts = st.cGPSMessage.Split(',');
             if (parts.Length >= 7)
             {
                 if (parts[6] == "0")
@@ -1558,7 +1551,7 @@ namespace TrackMe
 
             //If we are here it means we have a file to upload, so lets resize it first
             cNewFilename = Generic.GetAppPath() + "\\temp.jpg";
-            if (!Files.ResizeImage2(cFilename, cNewFilename))
+            if (!Files.ResizeImage(cFilename, cNewFilename))
             {
                 cOutputURL = "";
 
@@ -1581,7 +1574,7 @@ namespace TrackMe
                     nvc["newname"] = cFilenameExtension;
 
                     string cResponse = "";
-                    if (!Comm.UploadFile2(cNewFilename , cURL, nvc, m_Config.ConnectionTimeout * 1000, ref cResponse))
+                    if (!Comm.UploadJPEGFile(cNewFilename , cURL, nvc, m_Config.ConnectionTimeout * 1000, ref cResponse))
                     {
                         if (cResponse.IndexOf("Result:0") != -1)
                         {
@@ -2385,7 +2378,7 @@ namespace TrackMe
                         nvc["action"] = "kml";
 
                         string cResponse = "";
-                        if (!Comm.UploadFile3(Generic.GetAppPath() + "\\temp." + cExtension, cURL, nvc, m_Config.ConnectionTimeout * 1000, ref cResponse))
+                        if (!Comm.UploadBinaryFile(Generic.GetAppPath() + "\\temp." + cExtension, cURL, nvc, m_Config.ConnectionTimeout * 1000, ref cResponse))
                         {
                             if (cResponse.IndexOf("Result:0") != -1)
                             {
@@ -2941,7 +2934,7 @@ namespace TrackMe
         #endregion
 
         #region Buttons events
-        private void pictureBoxBO_Click(object sender, System.EventArgs e)
+        private void pictureBoxStart_Click(object sender, System.EventArgs e)
         {
             Start();
         }
@@ -2951,7 +2944,7 @@ namespace TrackMe
             Stop();
         }
 
-        private void pictureBoxShowCurrentPosition_Click(object sender, System.EventArgs e)
+        private void menuItemShowCurrentPosition_Click(object sender, System.EventArgs e)
         {
             ShowCurrentPosition();
         }

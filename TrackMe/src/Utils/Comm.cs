@@ -87,12 +87,12 @@ namespace Utils
             }
         }
 
-        public static bool UploadFile2(string cFile, string cURL, NameValueCollection nvc, int nTimeout, ref string cResponse)
+        public static bool UploadJPEGFile(string cFile, string cURL, NameValueCollection nvc, int nTimeout, ref string cResponse)
         {
             return UploadFile(cFile, "image/jpeg", cURL, nvc, nTimeout, ref cResponse);
         }
 
-        public static bool UploadFile3(string cFile, string cURL, NameValueCollection nvc, int nTimeout, ref string cResponse)
+        public static bool UploadBinaryFile(string cFile, string cURL, NameValueCollection nvc, int nTimeout, ref string cResponse)
         {
             return UploadFile(cFile, "application/octet-stream", cURL, nvc, nTimeout, ref cResponse);
         }

@@ -26,7 +26,7 @@ namespace Utils
         }
 
         // Scales the picture to fit 640x480 and saves it as JPEG. Returns false on success.
-        public static bool ResizeImage2(string cSource, string cDest)
+        public static bool ResizeImage(string cSource, string cDest)
         {
             try
             {
